@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.UI;
 using System.Security.Cryptography.X509Certificates;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// One bet placed in the current session: the slot picked and the amount staked on it.

@@ -8,14 +8,8 @@ using System;
 using System.Threading.Tasks;
 using Ixmelix.PrizeSpinner;
 using Ixmelix.PrizeSpinner.Controller;
-using DG.Tweening;
-using CrazyTimeBonus;
-using Ixmelix.Challenge.Cashier;
 using UnityEngine.Networking;
 using System.Linq;
-using static ResultTurnAreaList;
-using DG.Tweening;
-using UnityEngine.Android;
 
 public class FunTargetTimer : MonoBehaviour
 {
@@ -128,6 +122,15 @@ public class FunTargetTimer : MonoBehaviour
 
     private void OnApplicationPause(bool pause)
     {
+        if (pause)
+        {
+            _AppPaused();
+        }
+        else
+        {
+            _NetworkManager.instance.isReturningFromBackground = true;
+            GetLocalTime();
+        }
     }
 
     /// <summary>
@@ -240,7 +243,6 @@ public class FunTargetTimer : MonoBehaviour
                     preiousButton.interactable = false;
                     OnClick_Coin(i);
                     OnClick_NumberSlot(i, previousCoins[i]);
-                    currentSessionSlotsUsed.Clear();
                 }
             }
             previousInvoke = true;
@@ -553,7 +555,7 @@ public class FunTargetTimer : MonoBehaviour
     }
 
     /// <summary>
-    /// Slots 0 to 9 of the history text list get the numbers. Slots 11 to 19 get the second value
+    /// Slots 0 to 9 of the history text list get the numbers. Slots 10 to 19 get the second value
     /// of each entry. historyResponse mirrors all 20 slots, so both lists need at least 20 entries.
     /// </summary>
     public void OnPostSpinnerHistoryRetrieved()
@@ -569,7 +571,7 @@ public class FunTargetTimer : MonoBehaviour
         spinnerHostoryText[8].text = _NetworkManager.instance._SpinnerHistoryResponse._9th[0];
         spinnerHostoryText[9].text = _NetworkManager.instance._SpinnerHistoryResponse._10th[0];
 
-
+        spinnerHostoryText[10].text = _NetworkManager.instance._SpinnerHistoryResponse._1st[1];
         spinnerHostoryText[11].text = _NetworkManager.instance._SpinnerHistoryResponse._2nd[1];
         spinnerHostoryText[12].text = _NetworkManager.instance._SpinnerHistoryResponse._3rd[1];
         spinnerHostoryText[13].text = _NetworkManager.instance._SpinnerHistoryResponse._4th[1];
@@ -1258,7 +1260,7 @@ public class FunTargetTimer : MonoBehaviour
     /// Wheel angle for a result number. The numbers sit 36 degrees apart, with 0 at 180 and 5 at 0,
     /// so n maps to (180 + 36·n) mod 360; 3 gives 288. Any number outside 0 to 9 gives -1.
     /// </summary>
-    private float _GetTargetAngle(int _n)
+    public float _GetTargetAngle(int _n)
     {
         float _targetAngle = -1;
 

@@ -239,6 +239,30 @@ public class GameSelection : MonoBehaviour
 
     void SetupTransactionsList()
     {
+        StartCoroutine(LoadTransactions());
+    }
+
+    /// <summary>
+    /// One copy of listObject a transaction; its children show date, type, sender, recipient and amount.
+    /// </summary>
+    IEnumerator LoadTransactions()
+    {
+        yield return _NetworkManager.instance.GetUserTransactions();
+        foreach (GameObject element in listElements)
+        {
+            Destroy(element);
+        }
+        listElements.Clear();
+        foreach (Datum datum in _NetworkManager.instance._UserTransactions.message)
+        {
+            GameObject element = Instantiate(listObject, listContentPanel.transform);
+            string[] values = { datum.created_at, datum.type, datum.user.username, datum.receptionist.username, datum.amount };
+            for (int i = 0; i < values.Length; i++)
+            {
+                element.transform.GetChild(i).GetComponent<TMP_Text>().text = values[i];
+            }
+            listElements.Add(element);
+        }
     }
 
     public void PostOnChangePassword(string newPassword, bool success)
