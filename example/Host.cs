@@ -352,7 +352,7 @@ public static class Host
         t.numberSlots = Enumerable.Range(0, 10).Select(i =>
         {
             var slot = Btn(i.ToString(), panel, i.ToString(), true, t.OnClickBottonNumbers);
-            Txt("stake", slot.transform);
+            Txt("stake" + i, slot.transform);
             return new NumberSlot { slotBtn = slot, slotIndex = i };
         }).ToList();
         t.preiousButton = Btn("preiousButton", panel, "Repeat", false);

@@ -23,6 +23,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly MainThreadContext context = new MainThreadContext();
         static readonly Stopwatch clock = Stopwatch.StartNew();
+        static double lastFrame;
         static string sceneToLoad;
         static AsyncOperation sceneLoad;
 
@@ -41,8 +42,11 @@ namespace UnityEngine
             if (!paused)
             {
                 frameCount++;
-                Time.deltaTime = (float)start - Time.time;
-                Time.time = (float)start;
+                // As Unity's maximumDeltaTime: game time moves at most 1/3 s a frame, so it stands still while paused.
+                Time.deltaTime = (float)Math.Min(start - lastFrame, 1 / 3.0);
+                Time.time += Time.deltaTime;
+                // A scene asked for in one frame is loaded early in the next, before its Start and Update.
+                if (sceneToLoad != null) LoadNow();
                 context.Run();
                 behaviours.RemoveAll(b => b.destroyed);
                 foreach (var b in behaviours.ToArray())
@@ -68,8 +72,8 @@ namespace UnityEngine
                     }
                 foreach (var o in destroyQueue.ToArray()) DestroyNow(o);
                 destroyQueue.Clear();
-                if (sceneToLoad != null) LoadNow();
             }
+            lastFrame = start;
             var rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
             var rest = 1.0 / rate - (clock.Elapsed.TotalSeconds - start);
             if (rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
@@ -258,7 +262,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        /// <summary>Loads at the end of this frame: every object not kept by DontDestroyOnLoad is destroyed first.</summary>
+        /// <summary>Loads early in the next frame: every object not kept by DontDestroyOnLoad is destroyed first.</summary>
         public static void LoadScene(string sceneName) => PlayerLoop.LoadScene(sceneName);
         public static AsyncOperation LoadSceneAsync(string sceneName) => PlayerLoop.LoadScene(sceneName);
     }
