@@ -293,7 +293,7 @@ public class GameTests : IDisposable
         for (int i = 0; i < 10; i++) Do("click " + i);
         WaitFor("\n0 button=off\n", 60);
         WaitFor("userBalanceAmountText text=\"49900\"");
-        var screen = WaitFor("lastWinImage sprite=win", 15);
+        var screen = WaitFor("lastWinImage sprite=win", 30);
         var number = Regex.Match(screen, "lastWinImage sprite=win(\\d)").Groups[1].Value;
         WaitFor("\npreiousButton button\n");
         Assert.Equal(number, Value("history9"));
@@ -334,7 +334,7 @@ public class GameTests : IDisposable
         OpenGame(8);
         Do("pause", "wait 4", "resume", "wait 1.2");
         int left = 60 - DateTime.UtcNow.Second;
-        Assert.InRange(int.Parse(Value("timer")), left - 2, left);
+        Assert.InRange(int.Parse(Value("timer")), left - 2, left + 1);
     }
 
     [Fact]

@@ -37,7 +37,7 @@ namespace UnityEngine
         {
             foreach (var root in PlayerLoop.roots.ToArray())
             {
-                var found = root.Find<T>(true);
+                var found = root.Find<T>();
                 if (found != null) return found;
             }
             return null;
@@ -120,16 +120,17 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public T GetComponentInChildren<T>() => Find<T>(false);
+        /// <summary>As Unity's: only on active objects.</summary>
+        public T GetComponentInChildren<T>() => activeInHierarchy ? Find<T>() : default;
 
-        internal T Find<T>(bool activeOnly)
+        internal T Find<T>()
         {
-            if (activeOnly && !activeSelf) return default;
+            if (!activeSelf) return default;
             var own = GetComponent<T>();
             if (own != null) return own;
             foreach (var child in transform.children)
             {
-                var found = child.gameObject.Find<T>(activeOnly);
+                var found = child.gameObject.Find<T>();
                 if (found != null) return found;
             }
             return default;

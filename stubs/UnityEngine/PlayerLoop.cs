@@ -15,7 +15,7 @@ namespace UnityEngine
         public static readonly List<GameObject> roots = new List<GameObject>();
         /// <summary>The scenes by name, each a method that builds it: what the player's build settings hold.</summary>
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        public static bool paused;
+        internal static bool paused;
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static int suspend, frameCount;
