@@ -73,8 +73,9 @@ public static class Host
                     input.text = words.Length > 2 ? words[2] : "";
                     break;
                 case "wait":
+                    var seconds = double.Parse(words[1], CultureInfo.InvariantCulture);
                     var clock = Stopwatch.StartNew();
-                    while (clock.Elapsed.TotalSeconds < double.Parse(words[1], CultureInfo.InvariantCulture)) PlayerLoop.Frame();
+                    while (clock.Elapsed.TotalSeconds < seconds) PlayerLoop.Frame();
                     break;
                 case "show":
                     return Show();

@@ -67,7 +67,9 @@ namespace GameServer
 
         public void Stop() => listener.Stop();
 
-        static string UserId(Account a) => (1000 + a.id).ToString();
+        static int Pid(Account a) => 1000 + a.id;
+
+        static string UserId(Account a) => Pid(a).ToString();
 
         // The round is the UTC minute.
         static int CurrentRound => (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60);
@@ -87,10 +89,14 @@ namespace GameServer
                 string path = request.Url.AbsolutePath.Trim('/');
                 try
                 {
-                    reply = path == "login" ? Login(form)
-                        : path == "force-logout" ? ForceLogout(form)
-                        : user == null ? new { success = false, message = "Unauthenticated" }
-                        : Authorized(path, user, form);
+                    if (path == "login") reply = Login(form);
+                    else if (path == "force-logout") reply = ForceLogout(form);
+                    else if (user == null)
+                    {
+                        status = 401;
+                        reply = new { success = false, message = "Unauthenticated" };
+                    }
+                    else reply = Authorized(path, user, form);
                 }
                 catch (Exception)
                 {
@@ -102,7 +108,6 @@ namespace GameServer
                     status = 404;
                     reply = new { success = false, message = "Not found" };
                 }
-                else if (status == 200 && user == null && path != "login" && path != "force-logout") status = 401;
             }
             var body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply));
             context.Response.StatusCode = status;
@@ -118,7 +123,7 @@ namespace GameServer
                 case "balance":
                     return new { success = true, balance = user.balance.ToString() };
                 case "spinner-history":
-                    var keys = new Dictionary<string, object> { ["success"] = true, ["response"] = "ok", ["game_id"] = CurrentRound, ["pid"] = int.Parse(UserId(user)) };
+                    var keys = new Dictionary<string, object> { ["success"] = true, ["response"] = "ok", ["game_id"] = CurrentRound, ["pid"] = Pid(user) };
                     for (int i = 0; i < history.Count; i++)
                         keys[Ordinals[i]] = new[] { history[i].number.ToString(), Multiplier(history[i].image) };
                     return keys;
@@ -130,7 +135,7 @@ namespace GameServer
                         history.Add(drawn);
                         history.RemoveAt(0);
                     }
-                    return new { success = true, response = "ok", spinner_number = drawn.number.ToString(), center_image_name = drawn.image.ToString(), game_id = round, pid = int.Parse(UserId(user)) };
+                    return new { success = true, response = "ok", spinner_number = drawn.number.ToString(), center_image_name = drawn.image.ToString(), game_id = round, pid = Pid(user) };
                 case "set-number-point":
                     var points = form["points"].Split(',').Select(int.Parse).ToArray();
                     int total = points.Sum();
