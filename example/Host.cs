@@ -342,7 +342,7 @@ public static class Host
         go.AddComponent<AudioSource>();
         Set(t, "_PrizeSpinner", go.AddComponent<PrizeSpinnerController>());
 
-        // Repeat selects chip i for slot i, so ten chips come before the remove chip (-1).
+        // The chips, then the remove chip (-1).
         t.coinButtons = new[] { 10, 20, 50, 100, 200, 500, 1000, 2000, 5000, 10000, -1 }.Select(value =>
         {
             var chip = Btn(value < 0 ? "chipRemove" : "chip" + value, panel, null, false, t.OnClickChipsButton);

@@ -221,7 +221,7 @@ public class FunTargetTimer : MonoBehaviour
         betOkButton.interactable = false;
         doubleBtn.interactable = false;
         resetBtn.interactable = false;
-        OnSetNumberPoint(false);
+        OnSetNumberPoint(true);
     }
 
     public void OnCliCkPreviousButton()
@@ -241,7 +241,7 @@ public class FunTargetTimer : MonoBehaviour
                 if (previousCoins[i] > 0)
                 {
                     preiousButton.interactable = false;
-                    OnClick_Coin(i);
+                    OnClick_Coin(coinButtons.FindIndex(coin => coin.coinAmount != -1));
                     OnClick_NumberSlot(i, previousCoins[i]);
                 }
             }
@@ -300,13 +300,16 @@ public class FunTargetTimer : MonoBehaviour
             }
         }
         // Too late to bet in this round. The slots are locked and whatever is on them is sent as
-        // it stands.
+        // it stands, unless the bet was already placed.
         if (localTimeInSeconds <= 10)
         {
             EnableDisableBettingButtons(false);
             EnableDisableCoinButtons(false);
             EnableDisableSlotButtons(false);
-            OnSetNumberPoint(false);
+            if (!betPlaced)
+            {
+                OnSetNumberPoint(false);
+            }
 
             // With under 2 seconds left the spinner number is flagged to be picked at random.
             if (localTimeInSeconds < 2)
@@ -748,7 +751,7 @@ public class FunTargetTimer : MonoBehaviour
         {
             // The stake is added only if the new table total still fits the balance from the last
             // balance fetch.
-            if (!CheckIfTotalBetAmountExceedsaCurrentUserBalance(false))
+            if (!CheckIfTotalBetAmountExceedsaCurrentUserBalance(false, amount))
             {
                 preiousButton.gameObject.SetActive(false);
                 betOkButton.gameObject.SetActive(true);
@@ -860,10 +863,11 @@ public class FunTargetTimer : MonoBehaviour
 
     /// <summary>
     /// Returns true when the bet would go over the balance. With the flag false it checks the
-    /// current table plus one selected coin. With the flag true it checks the current table
-    /// doubled. With 300 on the table and a 100 coin, 400 must be at most the balance.
+    /// current table plus the amount Repeat replays, or else one selected coin. With the flag true
+    /// it checks the current table doubled. With 300 on the table and a 100 coin, 400 must be at
+    /// most the balance.
     /// </summary>
-    private bool CheckIfTotalBetAmountExceedsaCurrentUserBalance(bool checkForDoubleAmount)
+    private bool CheckIfTotalBetAmountExceedsaCurrentUserBalance(bool checkForDoubleAmount, int amount = 0)
     {
         int total = 0;
 
@@ -882,7 +886,7 @@ public class FunTargetTimer : MonoBehaviour
                 }
             }
 
-            int amountAdded = coinButtons[currentSelectedCoin].coinAmount;
+            int amountAdded = amount != 0 ? amount : coinButtons[currentSelectedCoin].coinAmount;
             total += amountAdded;
 
             if (total <= int.Parse(_NetworkManager.instance._UserBalanceResponse.balance))

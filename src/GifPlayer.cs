@@ -13,10 +13,9 @@ public class GifPlayer : MonoBehaviour
 
     IEnumerator PlayGif()
     {
-        while (true)
+        // With no frames there is nothing to show, so the coroutine ends instead of spinning.
+        while (gifFrames.Count > 0)
         {
-            // With no frames the inner loop never yields, so the outer loop spins forever and
-            // freezes the frame.
             for (int i = 0; i < gifFrames.Count; i++)
             {
                 img.sprite = gifFrames[i];

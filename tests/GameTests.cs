@@ -286,21 +286,23 @@ public class GameTests : IDisposable
     [Fact]
     public void ARoundLocksSpinsPaysAWinAndOpensTheNextWithRepeat()
     {
+        // under the top chips' values: Repeat must check the stakes it replays, not chip i for slot i
+        Alice.balance = 1000;
         LogIn();
         OpenGame(3);
         // ten on every number: a sure win, sent unconfirmed at the lock
         Do("click chip10");
         for (int i = 0; i < 10; i++) Do("click " + i);
         WaitFor("\n0 button=off\n", 60);
-        WaitFor("userBalanceAmountText text=\"49900\"");
-        var screen = WaitFor("lastWinImage sprite=win", 30);
+        WaitFor("userBalanceAmountText text=\"900\"");
+        // Repeat opens after this round's spin (an earlier round's may have set the image already)
+        var screen = WaitFor("\npreiousButton button\n", 30);
         var number = Regex.Match(screen, "lastWinImage sprite=win(\\d)").Groups[1].Value;
-        WaitFor("\npreiousButton button\n");
         Assert.Equal(number, Value("history9"));
         int won = 90 * int.Parse(Value("history19").TrimEnd('x'));
         WaitFor("winningText text=\"" + won + "\"");
-        WaitFor("userBalanceAmountText text=\"" + (49900 + won) + "\"");
-        Assert.Equal(49900 + won, Alice.balance);
+        WaitFor("userBalanceAmountText text=\"" + (900 + won) + "\"");
+        Assert.Equal(900 + won, Alice.balance);
 
         Do("click preiousButton");
         Assert.Equal("10", Value("stake9"));
@@ -335,6 +337,14 @@ public class GameTests : IDisposable
         Do("pause", "wait 4", "resume", "wait 1.2");
         int left = 60 - DateTime.UtcNow.Second;
         Assert.InRange(int.Parse(Value("timer")), left - 2, left + 1);
+
+        // a bet placed before a pause is not sent again on a resume in the last ten seconds
+        Do("click chip10", "click 2", "click betOkButton");
+        WaitFor("userBalanceAmountText text=\"49990\"");
+        Do("pause");
+        while (60 - DateTime.UtcNow.Second > 9) Host.Do("wait 0.5");
+        Do("resume", "wait 1.5");
+        Assert.Equal(49990, Alice.balance);
     }
 
     [Fact]
@@ -347,5 +357,11 @@ public class GameTests : IDisposable
         Assert.Equal(2436f / 2560, UnityEngine.Object.FindObjectOfType<UIScaler>().transform.localScale.x, 4);
         Assert.Contains("sound: myAccountClip", Sounds("click myAccountBtn"));
         Assert.Contains("sound: exitLoginButtonClip", Sounds("click logoutBtn"));
+
+        // a GifPlayer left with no frames, as it starts by default, lets the frame end
+        var gif = new UnityEngine.GameObject("gif");
+        gif.AddComponent<UnityEngine.UI.Image>();
+        gif.AddComponent<GifPlayer>();
+        Assert.True(System.Threading.Tasks.Task.Run(() => Host.Do("wait 0.2")).Wait(5000), "the frame never ended");
     }
 }
