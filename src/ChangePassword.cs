@@ -13,7 +13,7 @@ public class ChangePassword : MonoBehaviour
     [SerializeField] private Text messageText;
     string password;
     string newPassword;
-    string cPassword;
+    string confirmPassword;
 
     public bool isPassword;
 
@@ -25,20 +25,20 @@ public class ChangePassword : MonoBehaviour
     {
         password = passwordInput.text;
         newPassword = newPasswordInput.text;
-        cPassword = confirmPasswordInput.text;
+        confirmPassword = confirmPasswordInput.text;
 
-        var s = ((!string.IsNullOrEmpty(password)) && (!string.IsNullOrEmpty(newPassword)) && (!string.IsNullOrEmpty(cPassword)));
+        var allFilled = ((!string.IsNullOrEmpty(password)) && (!string.IsNullOrEmpty(newPassword)) && (!string.IsNullOrEmpty(confirmPassword)));
         // Equals is an exact, case-sensitive comparison.
-        var o = newPassword.Equals(cPassword);
-        okButton.interactable = s && o;
+        var matches = newPassword.Equals(confirmPassword);
+        okButton.interactable = allFilled && matches;
     }
     public void OnClickChangePasswordButton()
     {
         // These fields are set only in OnChangeValues, so the input must raise that event before
         // OK is clicked.
-        if ((!string.IsNullOrEmpty(password)) && (!string.IsNullOrEmpty(newPassword)) && (!string.IsNullOrEmpty(cPassword)))
+        if ((!string.IsNullOrEmpty(password)) && (!string.IsNullOrEmpty(newPassword)) && (!string.IsNullOrEmpty(confirmPassword)))
         {
-            if (newPassword.Equals(cPassword))
+            if (newPassword.Equals(confirmPassword))
             {
                 if (isPassword)
                 {

@@ -127,7 +127,7 @@ public class GameSelection : MonoBehaviour
 
         closeAccountsPanelBtn.onClick.AddListener(() =>
         {
-            OnClick_CloseMyAccounPanel();
+            OnClick_CloseMyAccountPanel();
         });
 
         pointTransferBtn.onClick.AddListener(() => { OnClick_PointTransferBtn(); });
@@ -156,7 +156,7 @@ public class GameSelection : MonoBehaviour
         this.OnClick_PointTransferBtn();
     }
 
-    private void OnClick_CloseMyAccounPanel()
+    private void OnClick_CloseMyAccountPanel()
     {
         myyAccountMainPanelObject.SetActive(false);
     }
@@ -175,13 +175,13 @@ public class GameSelection : MonoBehaviour
 
     private void OnClick_PointTransferOkayBtn()
     {
-        var i = pointTransferToAccountIf.text;
-        var p = pointTransferPasswordIf.text;
-        var v = pointTransferAmountIf.text;
+        var to = pointTransferToAccountIf.text;
+        var password = pointTransferPasswordIf.text;
+        var amount = pointTransferAmountIf.text;
 
         // The password is not checked here, but the value-changed handler already keeps OK
         // disabled while it is empty.
-        if(string.IsNullOrEmpty(i) || string.IsNullOrEmpty(v))
+        if(string.IsNullOrEmpty(to) || string.IsNullOrEmpty(amount))
         {
             pointTransferMessageText.text = "Empty Fields\nOne or some fields were empty";
             return;
@@ -189,7 +189,7 @@ public class GameSelection : MonoBehaviour
 
         // Disabled until PostOnTransferPoints runs, to stop double submits.
         pointTransferOkayBtn.interactable = false;
-        StartCoroutine(_NetworkManager.instance.PointTransferRequest(p, i, v));
+        StartCoroutine(_NetworkManager.instance.PointTransferRequest(password, to, amount));
     }
 
     private void OnClick_ChangePasswordBtn()
@@ -208,15 +208,15 @@ public class GameSelection : MonoBehaviour
     /// </summary>
     private void OnClick_ChangePasswordOkayBtn()
     {
-        var o = changePasswordOldIf.text;
-        var n = changePasswordNewIf.text;
-        var c = changePasswordConfirmIf.text;
-        if(string.IsNullOrEmpty(o) || string.IsNullOrEmpty(n) || string.IsNullOrEmpty(c))
+        var oldPassword = changePasswordOldIf.text;
+        var newPassword = changePasswordNewIf.text;
+        var confirmPassword = changePasswordConfirmIf.text;
+        if(string.IsNullOrEmpty(oldPassword) || string.IsNullOrEmpty(newPassword) || string.IsNullOrEmpty(confirmPassword))
         {
             SpawnDialogueBox(title: "Empty Fields", message: "One or some fields were empty");
             return;
         }
-        if(!n.Equals(c))
+        if(!newPassword.Equals(confirmPassword))
         {
             SpawnDialogueBox(title: "Password Mismatch", message: "Make sure new and confirm password are same");
             return;
@@ -396,9 +396,9 @@ public class GameSelection : MonoBehaviour
         changePinOkayBtn.interactable = !string.IsNullOrEmpty(changePinOldIf.text) && !string.IsNullOrEmpty(changePinNewIf.text) && !string.IsNullOrEmpty(changePinConfirmIf.text);
     }
 
-    public void PinChangeResponse( string mess)
+    public void PinChangeResponse( string message)
     {
-        SpawnDialogueBox("", mess);
+        SpawnDialogueBox("", message);
     }
 
     public void OnEmailValueChanged()
