@@ -751,7 +751,7 @@ public class FunTargetTimer : MonoBehaviour
         {
             // The stake is added only if the new table total still fits the balance from the last
             // balance fetch.
-            if (!CheckIfTotalBetAmountExceedsaCurrentUserBalance(false, amount))
+            if (!CheckIfTotalBetAmountExceedsCurrentUserBalance(false, amount))
             {
                 preiousButton.gameObject.SetActive(false);
                 betOkButton.gameObject.SetActive(true);
@@ -766,15 +766,15 @@ public class FunTargetTimer : MonoBehaviour
                 }
 
                 string currentSlotAmount = numberSlots[currentSelectedSlot].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
-                int amount_ = 0;
+                int newSlotAmount = 0;
 
                 if (string.IsNullOrEmpty(currentSlotAmount))
                 {
-                    amount_ = 0;
+                    newSlotAmount = 0;
                 }
                 else
                 {
-                    amount_ = int.Parse(currentSlotAmount);
+                    newSlotAmount = int.Parse(currentSlotAmount);
                 }
 
                 // When total_Amount is 0, UpdateTotalBetUI sums the session list. When it is
@@ -784,19 +784,19 @@ public class FunTargetTimer : MonoBehaviour
                     total_Amount = 0;
 
                     /// update the amount
-                    amount_ += coinButtons[currentSelectedCoin].coinAmount;
+                    newSlotAmount += coinButtons[currentSelectedCoin].coinAmount;
                     totalBettedAmount += coinButtons[currentSelectedCoin].coinAmount;
                 }
                 else
                 {
                     /// update the doubled amount
-                    amount_ += amount;
+                    newSlotAmount += amount;
                     totalBettedAmount += amount;
 
                     total_Amount = totalBettedAmount;
                 }
 
-                numberSlots[currentSelectedSlot].slotBtn.transform.GetChild(1).GetComponent<Text>().text = amount_.ToString();
+                numberSlots[currentSelectedSlot].slotBtn.transform.GetChild(1).GetComponent<Text>().text = newSlotAmount.ToString();
 
                 int slot = int.Parse(numberSlots[currentSelectedSlot].slotBtn.name);
                 bool found = false;
@@ -807,7 +807,7 @@ public class FunTargetTimer : MonoBehaviour
                 {
                     currentSessionSlotsUsed.Add(new CurrentSessionSlots());
                     currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotNumber = slot;
-                    currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotAmount = amount_;
+                    currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotAmount = newSlotAmount;
                 }
                 else
                 {
@@ -829,7 +829,7 @@ public class FunTargetTimer : MonoBehaviour
                         currentSessionSlotsUsed.Add(new CurrentSessionSlots());
                         currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotNumber = slot;
 
-                        currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotAmount = amount_;
+                        currentSessionSlotsUsed[currentSessionSlotsUsed.Count - 1].slotAmount = newSlotAmount;
                     }
                     else
                     {
@@ -837,7 +837,7 @@ public class FunTargetTimer : MonoBehaviour
                         {
                             if (currentSessionSlotsUsed[i].slotNumber == slot)
                             {
-                                currentSessionSlotsUsed[i].slotAmount = amount_;
+                                currentSessionSlotsUsed[i].slotAmount = newSlotAmount;
                             }
                         }
                     }
@@ -867,7 +867,7 @@ public class FunTargetTimer : MonoBehaviour
     /// it checks the current table doubled. With 300 on the table and a 100 coin, 400 must be at
     /// most the balance.
     /// </summary>
-    private bool CheckIfTotalBetAmountExceedsaCurrentUserBalance(bool checkForDoubleAmount, int amount = 0)
+    private bool CheckIfTotalBetAmountExceedsCurrentUserBalance(bool checkForDoubleAmount, int amount = 0)
     {
         int total = 0;
 
@@ -900,22 +900,22 @@ public class FunTargetTimer : MonoBehaviour
         }
         else
         {
-            int total1 = 0;
+            int doubledTotal = 0;
 
             for (int i = 0; i < numberSlots.Count; i++)
             {
                 string currentSlotAmount = numberSlots[i].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
                 if (string.IsNullOrEmpty(currentSlotAmount))
                 {
-                    total1 = total1;
+                    doubledTotal = doubledTotal;
                 }
                 else
                 {
-                    total1 += (int.Parse(currentSlotAmount) * 2);
+                    doubledTotal += (int.Parse(currentSlotAmount) * 2);
                 }
             }
 
-            if (total1 > int.Parse(_NetworkManager.instance._UserBalanceResponse.balance))
+            if (doubledTotal > int.Parse(_NetworkManager.instance._UserBalanceResponse.balance))
             {
                 return true;
             }
@@ -950,7 +950,7 @@ public class FunTargetTimer : MonoBehaviour
         totalBetText.text = totalBettedAmount.ToString();
     }
 
-    private void OnClick_Coin(int _index, int amout = 0)
+    private void OnClick_Coin(int _index, int amount = 0)
     {
         if (_index != -1)
         {
@@ -973,7 +973,7 @@ public class FunTargetTimer : MonoBehaviour
     {
         PlayAudio(2);
 
-        if (CheckIfTotalBetAmountExceedsaCurrentUserBalance(true))
+        if (CheckIfTotalBetAmountExceedsCurrentUserBalance(true))
         {
             amusementText.text = "Amount Error\nCannot add, not enough balance!";
 
@@ -984,11 +984,11 @@ public class FunTargetTimer : MonoBehaviour
 
         for (int i = 0; i < numberSlots.Count; i++)
         {
-            string temp = numberSlots[i].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
+            string currentSlotAmount = numberSlots[i].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
 
-            if (!string.IsNullOrEmpty(temp))
+            if (!string.IsNullOrEmpty(currentSlotAmount))
             {
-                int amount = int.Parse(temp);
+                int amount = int.Parse(currentSlotAmount);
 
                 int slot = int.Parse(numberSlots[i].slotBtn.name);
                 previousCoins[i] = previousCoins[i] * 2;
@@ -1115,16 +1115,16 @@ public class FunTargetTimer : MonoBehaviour
     /// </summary>
     private bool PlayerHasWon()
     {
-        bool condition = false;
+        bool hasWon = false;
 
         if (currentSelectedSlot == -1)
         {
-            return condition;
+            return hasWon;
         }
 
         if (currentSessionSlotsUsed.Count <= 0)
         {
-            return condition;
+            return hasWon;
         }
 
         for (int i = 0; i < currentSessionSlotsUsed.Count; i++)
@@ -1132,13 +1132,13 @@ public class FunTargetTimer : MonoBehaviour
 
             if (int.Parse(_NetworkManager.instance._SpinnerNumberResponse.spinner_number) == currentSessionSlotsUsed[i].slotNumber)
             {
-                condition = true;
+                hasWon = true;
 
                 break;
             }
         }
 
-        return condition;
+        return hasWon;
     }
 
     private void EnableDisableSlotButtons(bool flag)
