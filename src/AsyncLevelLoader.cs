@@ -56,9 +56,6 @@ public class AsyncLevelLoader : MonoBehaviour
         var operation = SceneManager.LoadSceneAsync(sceneToLoad);
         while (!operation.isDone)
         {
-            // Load progress stops at 0.9 until activation; dividing maps it to 0..1. The value is
-            // never shown.
-            float progress = Mathf.Clamp01(operation.progress / 0.9f);
             yield return null;
         }
     }

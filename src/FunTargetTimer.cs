@@ -348,7 +348,6 @@ public class FunTargetTimer : MonoBehaviour
 
         // time remaining
         currentTime = localTimeInSeconds - 1;
-        int time = int.Parse(timer.text);
 
         startTimer = true;
         InvokeRepeating("GetLocalTimeEverySecond", 1f, 1f);
@@ -497,10 +496,6 @@ public class FunTargetTimer : MonoBehaviour
                 if (!string.IsNullOrEmpty(slotNumberAmount))
                 {
                     totalBet += int.Parse(slotNumberAmount);
-                }
-                else
-                {
-                    totalBet = totalBet;
                 }
             }
 
@@ -876,11 +871,7 @@ public class FunTargetTimer : MonoBehaviour
             for (int i = 0; i < numberSlots.Count; i++)
             {
                 string currentSlotAmount = numberSlots[i].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
-                if (string.IsNullOrEmpty(currentSlotAmount))
-                {
-                    total = total;
-                }
-                else
+                if (!string.IsNullOrEmpty(currentSlotAmount))
                 {
                     total += int.Parse(currentSlotAmount);
                 }
@@ -905,11 +896,7 @@ public class FunTargetTimer : MonoBehaviour
             for (int i = 0; i < numberSlots.Count; i++)
             {
                 string currentSlotAmount = numberSlots[i].slotBtn.transform.GetChild(1).GetComponent<Text>().text;
-                if (string.IsNullOrEmpty(currentSlotAmount))
-                {
-                    doubledTotal = doubledTotal;
-                }
-                else
+                if (!string.IsNullOrEmpty(currentSlotAmount))
                 {
                     doubledTotal += (int.Parse(currentSlotAmount) * 2);
                 }
@@ -1055,7 +1042,6 @@ public class FunTargetTimer : MonoBehaviour
             else
             {
                 data.Add(0);
-                total = total;
             }
         }
 

@@ -46,8 +46,6 @@ public class Loading : MonoBehaviour
 
         while (!operation.isDone)
         {
-            // Unused: progress is computed but never shown on the bar.
-            float progress = Mathf.Clamp01(operation.progress / 0.9f);
             yield return null;
         }
     }

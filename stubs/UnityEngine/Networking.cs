@@ -57,7 +57,6 @@ namespace UnityEngine.Networking
                     result = Result.ConnectionError;
                     error = e.Message;
                 }
-                operation.progress = 1;
                 operation.isDone = true;
             });
             return operation;

@@ -117,7 +117,6 @@ namespace UnityEngine
             scenes[name]();
             suspend--;
             foreach (var root in roots.ToArray()) Awaken(root);
-            sceneLoad.progress = 1;
             sceneLoad.isDone = true;
         }
 
@@ -233,7 +232,6 @@ namespace UnityEngine
     {
         volatile bool done;
         public bool isDone { get => done; internal set => done = value; }
-        public float progress { get; internal set; }
         internal override bool keepWaiting => !isDone;
     }
 
